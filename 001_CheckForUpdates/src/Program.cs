@@ -26,7 +26,8 @@ namespace CheckForUpdates {
       }
 
       // we don't need to generate a true random number
-      string url = "https://downloads.example/download/" + filename + "?rand=" + RandomToken(10);
+      // CHECKFORUPDATES_URL, when set, replaces the download folder's address.
+      string url = (Environment.GetEnvironmentVariable("CHECKFORUPDATES_URL") ?? "https://downloads.example/download/") + filename + "?rand=" + RandomToken(10);
 
       WebClient webClient = new WebClient();
 

@@ -11,7 +11,6 @@ namespace Shell32
     /// </summary>
     [ComImport]
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
-    [TypeIdentifier]
     [DefaultMember("Title")]
     public interface Folder
     {
@@ -38,7 +37,6 @@ namespace Shell32
     [ComImport]
     [DefaultMember("Name")]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
-    [TypeIdentifier]
     public interface FolderItem
     {
         [DispId(0)]
@@ -62,7 +60,6 @@ namespace Shell32
     /// </summary>
     [ComImport]
     [Guid("EDC817AA-92B8-11D1-B075-00C04FC33AA5")]
-    [TypeIdentifier]
     [DefaultMember("Name")]
     public interface FolderItem2: FolderItem
     {

@@ -175,12 +175,12 @@ namespace SolreVia.Shell
                 reader.MaxWaitTime = (int)(self.MaxWaitTime * 0.9);
                 while (true)
                 {
+                    // Outside the try, so that a stop leaves the loop without the finally's signal.
+                    self._newDataEvent.WaitOne();
+                    if (self._shouldStop)
+                        break;
                     try
                     {
-                        self._newDataEvent.WaitOne();
-                        if (self._shouldStop)
-                            break;
-
                         reader.ReadFileTags(self._filePath);
                         if (reader.HasData)
                         {
@@ -209,7 +209,7 @@ namespace SolreVia.Shell
                     }
                 }
             }
-            // Signals again after the loop ends and the reader is disposed.
+            // Signals once the loop has ended and the reader is disposed, which releases StopService.
             try
             {
                 self._dataConsumedEvent.Set();
