@@ -290,7 +290,7 @@ namespace UpdateConnected.ViewModels
             UpdateReportIndex = RegistrySettings.UpdateReportIndex;
         }
 
-        public ICommand BrowseForCatalogCommand => new RelayCommand(BrowseForcatalog);
+        public ICommand BrowseForCatalogCommand => new RelayCommand(BrowseForCatalog);
 
         private string FindSolreViaInCurrentFolder()
         {
@@ -356,7 +356,7 @@ namespace UpdateConnected.ViewModels
         }
 
 
-        private void BrowseForcatalog()
+        private void BrowseForCatalog()
         {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Title = "Select the Catalog File";
